@@ -1,0 +1,7 @@
+using System;
+
+namespace CydeRex.Biz.Poco {
+  public class StoreConfigPoco {
+    public String SoftwareVersion { get; set; }
+  }
+}

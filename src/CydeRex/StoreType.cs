@@ -1,0 +1,7 @@
+namespace CydeRex {
+  public enum StoreType {
+    Store,
+    ChainStore,
+    HeadQuarters
+  }
+}
