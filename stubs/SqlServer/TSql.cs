@@ -9,13 +9,14 @@ namespace SqlServer {
 
     const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
-    const String Tables = "(SELECT name, 'U' AS type FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%')";
+    const String Tables = "(SELECT name, 'U' AS type, 1 AS schema_id FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%')";
 
     // Triggers of disabled tables, by database and table, kept aside until enabled again
     static readonly Dictionary<String, List<String>> DisabledTriggers = new Dictionary<String, List<String>>(StringComparer.OrdinalIgnoreCase);
 
     public static String ToSqlite(String sql) {
       sql = Regex.Replace(sql, @"\bsys\.tables\b|\bsysobjects\b", Tables, Options);
+      sql = Regex.Replace(sql, @"\+\s*'\.'\s*\+", "|| '.' ||", Options);
       sql = Regex.Replace(sql, @"^\s*TRUNCATE\s+TABLE\s+", "DELETE FROM ", Options);
       return Regex.Replace(sql, @"^\s*UPDATE\s+TOP\s*\(\s*(\d+)\s*\)\s+(\S+)\s+SET\s+(.+?)\s+WHERE\s+(.+)$",
           "UPDATE $2 SET $3 WHERE rowid IN (SELECT rowid FROM $2 WHERE $4 LIMIT $1)", Options);
@@ -25,7 +26,7 @@ namespace SqlServer {
     /// ALTER TABLE t DISABLE / ENABLE TRIGGER ALL and NOCHECK / CHECK CONSTRAINT ALL; false for any other statement
     /// </summary>
     public static Boolean AlterTable(SqliteConnection db, String database, String sql) {
-      Match m = Regex.Match(sql, @"^\s*ALTER\s+TABLE\s+(\S+)\s+(?:(DISABLE|ENABLE)\s+TRIGGER|(NOCHECK|CHECK)\s+CONSTRAINT)\s+ALL\s*$", Options);
+      Match m = Regex.Match(sql, @"^\s*ALTER\s+TABLE\s+(?:\[dbo\]\.)?(\S+)\s+(?:(DISABLE|ENABLE)\s+TRIGGER|(NOCHECK|CHECK)\s+CONSTRAINT)\s+ALL\s*$", Options);
       if(!m.Success)
         return false;
 

@@ -97,6 +97,8 @@ namespace SqlServer {
       _db = new SqliteConnection("Data Source=" + file + ";Mode=ReadWrite;Foreign Keys=True");
       _db.Open();
       _db.CreateFunction("quotename", (String name) => "[" + name.Replace("]", "]]") + "]");
+      // every table is in dbo, schema 1
+      _db.CreateFunction("schema_name", (Int64 id) => "dbo");
 
       Token(0xAD, w => {
         w.Write((Byte)1);

@@ -119,14 +119,17 @@ namespace CydeRex.Tests {
       }
     }
 
-    [Fact]
-    public void DatabaseErrorIsLoggedWithANonZeroExitCode() {
-      using(Site site = new Site("Store")) {
-        site.Sql("CydeRex", "DROP TABLE ProductStore");
+    [Theory]
+    [InlineData("Store", "CydeRex", "ProductStore", "StoreConfig")]
+    [InlineData("HeadQuarters", "CydeRexDw", "Batch", "store_dim")]
+    public void DatabaseErrorIsLoggedWithANonZeroExitCodeAndTriggersEnabledAgain(String storeType, String db, String table, String triggered) {
+      using(Site site = new Site(storeType)) {
+        site.Sql(db, "DROP TABLE " + table + "; CREATE TRIGGER kept AFTER INSERT ON " + triggered + " BEGIN SELECT 1; END");
 
         var run = site.Run(Change);
         Assert.Equal(1, run.ExitCode);
-        Assert.Contains("no such table: ProductStore", run.Output);
+        Assert.Contains("no such table: " + table, run.Output);
+        Assert.Equal("1", site.Sql(db, "SELECT count(*) FROM sqlite_master WHERE name = 'kept'"));
       }
     }
   }

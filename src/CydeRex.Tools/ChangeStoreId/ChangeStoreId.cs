@@ -186,22 +186,23 @@ namespace CydeRex {
       Version serverVersion = new Version(cn.ServerVersion);
       _log.Debug(String.Format("Handle CydeRex database [SQL Version: {0}]", serverVersion));
 
-      _log.Info("Disable triggers and constraints");
-      DbTriggerUtils.DisableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, connType);
+      try {
+        _log.Info("Disable triggers and constraints");
+        DbTriggerUtils.DisableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, connType);
 
-      Boolean oldStoreConfig = true;
-      if(storeType == StoreType.Store) {
-        StoreConfigPoco storeConfig = (from sc in cn.Query<StoreConfigPoco>(@"SELECT * FROM StoreConfig WHERE StoreId = @StoreId", new { StoreId = oldStoreId }) select sc).FirstOrDefault();
-        if(storeConfig == null)
-          oldStoreConfig = false;
-      }
+        Boolean oldStoreConfig = true;
+        if(storeType == StoreType.Store) {
+          StoreConfigPoco storeConfig = (from sc in cn.Query<StoreConfigPoco>(@"SELECT * FROM StoreConfig WHERE StoreId = @StoreId", new { StoreId = oldStoreId }) select sc).FirstOrDefault();
+          if(storeConfig == null)
+            oldStoreConfig = false;
+        }
 
-      if(oldStoreConfig) {
-        // Duplicate row
-        _log.Info(String.Format("Insert new StoreConfig [{0:g0}]", newStoreId));
-        StoreConfigPoco storeConfig = (from sc in cn.Query<StoreConfigPoco>(@"SELECT * FROM StoreConfig WHERE StoreId = @StoreId", new { StoreId = newStoreId }) select sc).FirstOrDefault();
-        if(storeConfig == null) {
-          cn.Execute(@"
+        if(oldStoreConfig) {
+          // Duplicate row
+          _log.Info(String.Format("Insert new StoreConfig [{0:g0}]", newStoreId));
+          StoreConfigPoco storeConfig = (from sc in cn.Query<StoreConfigPoco>(@"SELECT * FROM StoreConfig WHERE StoreId = @StoreId", new { StoreId = newStoreId }) select sc).FirstOrDefault();
+          if(storeConfig == null) {
+            cn.Execute(@"
 INSERT INTO StoreConfig
            ([StoreId]
            ,[StoreName]
@@ -310,91 +311,93 @@ SELECT
            ,ConnectString
 FROM StoreConfig
 WHERE StoreId = @OldStoreId", new { OldStoreId = oldStoreId, NewStoreId = newStoreId }, null, CN_TIMEOUT, CommandType.Text);
-        } else
-          _log.Warn(String.Format("Store number {0:g0} already found in system", newStoreId));
-      }
-
-      // Change table values from old to new
-      Stopwatch sw = new Stopwatch();
-      foreach(ChangeStoreNumberSource source in sources) {
-        if(source.TruncateData) {
-          _log.Info(String.Format("clearing {0}", source.TableName));
-          StringBuilder sbSql = new StringBuilder();
-          sbSql.AppendFormat(
-          "TRUNCATE TABLE {0}",
-          source.TableName);
-
-          sw.Reset();
-          sw.Start();
-          Int32 rowCount = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
-          sw.Stop();
-          _log.Debug(String.Format("     > {0:n0} Total Rows", rowCount));
-          _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
-
-        } else {
-          _log.Info(String.Format("updating {0}.{1}", source.TableName, source.ColumnName));
-          StringBuilder sbSql = new StringBuilder();
-          switch(serverVersion.Major) {
-            case 8: {   //SQL 2000
-                sbSql.AppendFormat(
-                  "UPDATE {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
-                  BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
-              }
-              break;
-
-            default: {  //SQL 2005 & newer
-                sbSql.AppendFormat(
-                  "UPDATE TOP ({0:g0}) {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
-                  BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
-              }
-              break;
-          }
-
-          sw.Reset();
-          sw.Start();
-
-          Int32 rowsUpdatedCurrent = 0;
-          Int32 rowsUpdatedTotal = 0;
-
-          if(serverVersion.Major == 8)
-            cn.Execute(String.Format("SET ROWCOUNT {0}", BATCH_SIZE));
-
-          while(true) {
-            rowsUpdatedCurrent = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
-            rowsUpdatedTotal += rowsUpdatedCurrent;
-            if(rowsUpdatedCurrent == 0)
-              break;
-
-            _log.Debug(String.Format("     {0:n0} rows updated", rowsUpdatedTotal));
-          }
-          if(serverVersion.Major == 8)
-            cn.Execute("SET ROWCOUNT 0");
-
-          sw.Stop();
-          _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
+          } else
+            _log.Warn(String.Format("Store number {0:g0} already found in system", newStoreId));
         }
-      }
 
-      if(oldStoreConfig) {
-        _log.Info(String.Format("Delete old StoreConfig [{0:g0}]", oldStoreId));
-        cn.Execute(@"DELETE FROM StoreConfig WHERE StoreId = @StoreId", new { StoreId = oldStoreId }, null, CN_TIMEOUT, CommandType.Text);
-      }
+        // Change table values from old to new
+        Stopwatch sw = new Stopwatch();
+        foreach(ChangeStoreNumberSource source in sources) {
+          if(source.TruncateData) {
+            _log.Info(String.Format("clearing {0}", source.TableName));
+            StringBuilder sbSql = new StringBuilder();
+            sbSql.AppendFormat(
+            "TRUNCATE TABLE {0}",
+            source.TableName);
 
-      // Enable triggers and constraints
-      DbTriggerUtils.EnableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, connType);
+            sw.Reset();
+            sw.Start();
+            Int32 rowCount = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
+            sw.Stop();
+            _log.Debug(String.Format("     > {0:n0} Total Rows", rowCount));
+            _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
+
+          } else {
+            _log.Info(String.Format("updating {0}.{1}", source.TableName, source.ColumnName));
+            StringBuilder sbSql = new StringBuilder();
+            switch(serverVersion.Major) {
+              case 8: {   //SQL 2000
+                  sbSql.AppendFormat(
+                    "UPDATE {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
+                    BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
+                }
+                break;
+
+              default: {  //SQL 2005 & newer
+                  sbSql.AppendFormat(
+                    "UPDATE TOP ({0:g0}) {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
+                    BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
+                }
+                break;
+            }
+
+            sw.Reset();
+            sw.Start();
+
+            Int32 rowsUpdatedCurrent = 0;
+            Int32 rowsUpdatedTotal = 0;
+
+            if(serverVersion.Major == 8)
+              cn.Execute(String.Format("SET ROWCOUNT {0}", BATCH_SIZE));
+
+            while(true) {
+              rowsUpdatedCurrent = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
+              rowsUpdatedTotal += rowsUpdatedCurrent;
+              if(rowsUpdatedCurrent == 0)
+                break;
+
+              _log.Debug(String.Format("     {0:n0} rows updated", rowsUpdatedTotal));
+            }
+            if(serverVersion.Major == 8)
+              cn.Execute("SET ROWCOUNT 0");
+
+            sw.Stop();
+            _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
+          }
+        }
+
+        if(oldStoreConfig) {
+          _log.Info(String.Format("Delete old StoreConfig [{0:g0}]", oldStoreId));
+          cn.Execute(@"DELETE FROM StoreConfig WHERE StoreId = @StoreId", new { StoreId = oldStoreId }, null, CN_TIMEOUT, CommandType.Text);
+        }
+      } finally {
+        // Enable triggers and constraints
+        DbTriggerUtils.EnableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, connType);
+      }
     }
 
     private static void CydeRexDwDb(SqlConnection cn, List<ChangeStoreNumberSource> sources, Int16 oldStoreId, Int16 newStoreId, StoreType storeType) {
       Version serverVersion = new Version(cn.ServerVersion);
       _log.Debug(String.Format("Handle CydeRexDw database [SQL Version: {0}]", serverVersion));
 
-      DbTriggerUtils.DisableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, ConnectionType.CydeRexDw);
+      try {
+        DbTriggerUtils.DisableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, ConnectionType.CydeRexDw);
 
-      // Duplicate row
-      _log.Info(String.Format("Insert new store_dim [{0:g0}]", newStoreId));
-      dynamic storeDim = (from sd in cn.Query<dynamic>(@"SELECT * FROM store_dim WHERE store_key = @StoreId", new { StoreId = newStoreId }) select sd).FirstOrDefault();
-      if(storeDim == null) {
-        cn.Execute(@"
+        // Duplicate row
+        _log.Info(String.Format("Insert new store_dim [{0:g0}]", newStoreId));
+        dynamic storeDim = (from sd in cn.Query<dynamic>(@"SELECT * FROM store_dim WHERE store_key = @StoreId", new { StoreId = newStoreId }) select sd).FirstOrDefault();
+        if(storeDim == null) {
+          cn.Execute(@"
 INSERT INTO [store_dim]
            ([store_key]
            ,[store_id]
@@ -417,76 +420,77 @@ SELECT
            ,store_group
 FROM store_dim 
 WHERE store_key = @OldStoreId", new { OldStoreId = oldStoreId, NewStoreId = newStoreId }, null, CN_TIMEOUT, CommandType.Text);
-      } else
-        _log.Warn(String.Format("Store number {0:g0} already found in system", newStoreId));
+        } else
+          _log.Warn(String.Format("Store number {0:g0} already found in system", newStoreId));
 
-      // Change table values from old to new
-      Stopwatch sw = new Stopwatch();
-      foreach(ChangeStoreNumberSource source in sources) {
-        if(source.TruncateData) {
-          _log.Info(String.Format("clearing {0}", source.TableName));
-          StringBuilder sbSql = new StringBuilder();
-          sbSql.AppendFormat(
-          "TRUNCATE TABLE {0}",
-          source.TableName);
+        // Change table values from old to new
+        Stopwatch sw = new Stopwatch();
+        foreach(ChangeStoreNumberSource source in sources) {
+          if(source.TruncateData) {
+            _log.Info(String.Format("clearing {0}", source.TableName));
+            StringBuilder sbSql = new StringBuilder();
+            sbSql.AppendFormat(
+            "TRUNCATE TABLE {0}",
+            source.TableName);
 
-          sw.Reset();
-          sw.Start();
-          Int32 rowCount = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
-          sw.Stop();
-          _log.Debug(String.Format("     > {0:n0} Total Rows", rowCount));
-          _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
+            sw.Reset();
+            sw.Start();
+            Int32 rowCount = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
+            sw.Stop();
+            _log.Debug(String.Format("     > {0:n0} Total Rows", rowCount));
+            _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
 
-        } else {
-          _log.Info(String.Format("updating {0}.{1}", source.TableName, source.ColumnName));
-          StringBuilder sbSql = new StringBuilder();
-          switch(serverVersion.Major) {
-            case 8: {   //SQL 2000
-                sbSql.AppendFormat(
-                  "UPDATE {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
-                  BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
-              }
-              break;
+          } else {
+            _log.Info(String.Format("updating {0}.{1}", source.TableName, source.ColumnName));
+            StringBuilder sbSql = new StringBuilder();
+            switch(serverVersion.Major) {
+              case 8: {   //SQL 2000
+                  sbSql.AppendFormat(
+                    "UPDATE {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
+                    BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
+                }
+                break;
 
-            default: {  //SQL 2005 & newer
-                sbSql.AppendFormat(
-                  "UPDATE TOP ({0:g0}) {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
-                  BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
-              }
-              break;
+              default: {  //SQL 2005 & newer
+                  sbSql.AppendFormat(
+                    "UPDATE TOP ({0:g0}) {1} SET {2} = {3:g0} WHERE {2} = {4:g0}",
+                    BATCH_SIZE, source.TableName, source.ColumnName, newStoreId, oldStoreId);
+                }
+                break;
+            }
+
+            sw.Reset();
+            sw.Start();
+
+            Int32 rowsUpdatedCurrent = 0;
+            Int32 rowsUpdatedTotal = 0;
+
+            if(serverVersion.Major == 8)
+              cn.Execute(String.Format("SET ROWCOUNT {0}", BATCH_SIZE));
+
+            while(true) {
+              rowsUpdatedCurrent = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
+              rowsUpdatedTotal += rowsUpdatedCurrent;
+              if(rowsUpdatedCurrent == 0)
+                break;
+
+              _log.Debug(String.Format("     {0:n0} rows updated", rowsUpdatedTotal));
+            }
+            if(serverVersion.Major == 8)
+              cn.Execute("SET ROWCOUNT 0");
+
+            sw.Stop();
+            _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
           }
-
-          sw.Reset();
-          sw.Start();
-
-          Int32 rowsUpdatedCurrent = 0;
-          Int32 rowsUpdatedTotal = 0;
-
-          if(serverVersion.Major == 8)
-            cn.Execute(String.Format("SET ROWCOUNT {0}", BATCH_SIZE));
-
-          while(true) {
-            rowsUpdatedCurrent = cn.Execute(sbSql.ToString(), null, null, CN_TIMEOUT, CommandType.Text);
-            rowsUpdatedTotal += rowsUpdatedCurrent;
-            if(rowsUpdatedCurrent == 0)
-              break;
-
-            _log.Debug(String.Format("     {0:n0} rows updated", rowsUpdatedTotal));
-          }
-          if(serverVersion.Major == 8)
-            cn.Execute("SET ROWCOUNT 0");
-
-          sw.Stop();
-          _log.Info(String.Format("     >> {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
         }
+
+        _log.Info(String.Format("Delete old store_dim [{0:g0}]", oldStoreId));
+        cn.Execute(@"DELETE FROM store_dim WHERE store_key = @StoreId", new { StoreId = oldStoreId }, null, CN_TIMEOUT, CommandType.Text);
+      } finally {
+        // Enable triggers and constraints
+        _log.Info("Enable triggers and constraints");
+        DbTriggerUtils.EnableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, ConnectionType.CydeRexDw);
       }
-
-      _log.Info(String.Format("Delete old store_dim [{0:g0}]", oldStoreId));
-      cn.Execute(@"DELETE FROM store_dim WHERE store_key = @StoreId", new { StoreId = oldStoreId }, null, CN_TIMEOUT, CommandType.Text);
-
-      // Enable triggers and constraints
-      _log.Info("Enable triggers and constraints");
-      DbTriggerUtils.EnableTriggersConstraintsForStoreNumberChange(_log, cn, storeType, ConnectionType.CydeRexDw);
     }
 
     private static List<ChangeStoreNumberSource> GetDataSourcesByStoreTypeConnectionType(StoreType storeType, ConnectionType connType) {

@@ -35,7 +35,7 @@ namespace CydeRex
         /// <param name="connType">Database connection type.</param>
         public static void EnableTriggersConstraintsForStoreNumberChange(Logger log, SqlConnection cn, StoreType storeType, ConnectionType connType)
         {
-            IEnumerable<string> tlist = cn.Query<string>("select quotename(name) from sys.tables order by name");
+            IEnumerable<string> tlist = cn.Query<string>("select quotename(schema_name(schema_id)) + '.' + quotename(name) from sys.tables order by name");
             foreach (string tableName in tlist)
             {
                 string sql = "alter table " + tableName + " enable trigger all";
@@ -57,7 +57,7 @@ namespace CydeRex
         /// <param name="connType">Database connection type.</param>
         public static void DisableTriggersConstraintsForStoreNumberChange(Logger log, SqlConnection cn, StoreType storeType, ConnectionType connType)
         {
-            IEnumerable<string> tlist = cn.Query<string>("select quotename(name) from sys.tables order by name");
+            IEnumerable<string> tlist = cn.Query<string>("select quotename(schema_name(schema_id)) + '.' + quotename(name) from sys.tables order by name");
             foreach (string tableName in tlist)
             {
                 string sql = "alter table " + tableName + " disable trigger all";
